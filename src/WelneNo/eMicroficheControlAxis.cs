@@ -1,0 +1,4 @@
+namespace WelneNo
+{
+	public enum eMicroficheControlAxis { x, y, z }
+}
