@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using HutongGames.PlayMaker;
+using Steamworks;
 using UnityEngine;
 using WelneNo;
 
@@ -22,6 +24,10 @@ public abstract class World : IDisposable
 		GameState.setCurrentSavedData(null);
 		Application.persistentDataPath = Path.Combine(Path.GetTempPath(), "game-tests", Guid.NewGuid().ToString("N"));
 		Application.logMessageReceived += Record;
+		SteamStandIn.Reset();
+		SteamStandIn.StorageFolder = Path.Combine(Application.persistentDataPath, "cloud");
+		PlayMakerGlobals.Instance.Variables = new FsmVariables();
+		PlayMakerGUI.HideCursor = false;
 	}
 
 	public void Dispose()
