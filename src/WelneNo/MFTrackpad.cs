@@ -146,6 +146,7 @@ namespace WelneNo
 			// Lerp to center when mouse click is not down.
 			if(!bMouseDown)
 			{
+				panStatic(new Vector2(0f, 0f));
 				// Determine values for output.
 				Vector3 trackpad_centreOnCam = -(mf.Microfiche_Camera.transform.InverseTransformPoint(mf.Microfiche_Camera_Mount.transform.position));
 				// Recomputes output from the camera's offset from its mount, so the trace cube
