@@ -357,7 +357,6 @@ public class PlayDialogue : PausableFSMStateAction
 			instance.release();
 			instance = null;
 
-			stringHandle.Free();
 		}
 	}
 

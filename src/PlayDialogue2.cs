@@ -374,7 +374,6 @@ public class PlayDialogue2 : PausableFSMStateAction
 			instance.release();
 			instance = null;
 
-			stringHandle.Free();
 		}
 	}
 

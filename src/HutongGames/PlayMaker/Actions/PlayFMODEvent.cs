@@ -123,6 +123,7 @@ namespace HutongGames.PlayMaker.Actions
                         for (int i = 0; i < Params.Length; i++)
                         {
                             emitter.Params[i] = Params[i];
+                            emitter.SetParameter(Params[i].Name, Params[i].Value);
                         }
                     }
                 }
