@@ -198,57 +198,39 @@ namespace FMOD.Studio
 
 		public bool isValid() => S != null;
 
-		/// <summary>Starts, or restarts from the beginning; STARTED comes with the next update(), time counts from the next frame.</summary>
-		public RESULT start()
+		/// <summary>Runs the change on the instance behind the handle; ERR_INVALID_HANDLE once it is destroyed.</summary>
+		RESULT With(Action<Inst> change)
 		{
 			Inst s = S;
 			if (s == null)
 			{
 				return RESULT.ERR_INVALID_HANDLE;
 			}
-			s.elapsed = 0;
-			s.startFrame = Time.frameCount;
-			s.state = PLAYBACK_STATE.STARTING;
+			change(s);
 			return RESULT.OK;
 		}
 
-		/// <summary>IMMEDIATE stops now; ALLOWFADEOUT is STOPPING until the next update().</summary>
-		public RESULT stop(STOP_MODE mode)
+		/// <summary>Starts, or restarts from the beginning; STARTED comes with the next update(), time counts from the next frame.</summary>
+		public RESULT start() => With(s =>
 		{
-			Inst s = S;
-			if (s == null)
-			{
-				return RESULT.ERR_INVALID_HANDLE;
-			}
+			s.elapsed = 0;
+			s.startFrame = Time.frameCount;
+			s.state = PLAYBACK_STATE.STARTING;
+		});
+
+		/// <summary>IMMEDIATE stops now; ALLOWFADEOUT is STOPPING until the next update().</summary>
+		public RESULT stop(STOP_MODE mode) => With(s =>
+		{
 			if (s.state != PLAYBACK_STATE.STOPPED)
 			{
 				s.state = mode == STOP_MODE.IMMEDIATE ? PLAYBACK_STATE.STOPPED : PLAYBACK_STATE.STOPPING;
 			}
-			return RESULT.OK;
-		}
+		});
 
 		/// <summary>The instance is destroyed at the first update() that finds it stopped.</summary>
-		public RESULT release()
-		{
-			Inst s = S;
-			if (s == null)
-			{
-				return RESULT.ERR_INVALID_HANDLE;
-			}
-			s.released = true;
-			return RESULT.OK;
-		}
+		public RESULT release() => With(s => s.released = true);
 
-		public RESULT setPaused(bool paused)
-		{
-			Inst s = S;
-			if (s == null)
-			{
-				return RESULT.ERR_INVALID_HANDLE;
-			}
-			s.paused = paused;
-			return RESULT.OK;
-		}
+		public RESULT setPaused(bool paused) => With(s => s.paused = paused);
 
 		public RESULT getPaused(out bool paused)
 		{
@@ -267,17 +249,7 @@ namespace FMOD.Studio
 		/// <summary>Any non-empty name is a parameter of the event.</summary>
 		public RESULT setParameterValue(string name, float value)
 		{
-			Inst s = S;
-			if (s == null)
-			{
-				return RESULT.ERR_INVALID_HANDLE;
-			}
-			if (string.IsNullOrEmpty(name))
-			{
-				return RESULT.ERR_INVALID_PARAM;
-			}
-			s.parameters[name] = value;
-			return RESULT.OK;
+			return string.IsNullOrEmpty(name) && S != null ? RESULT.ERR_INVALID_PARAM : With(s => s.parameters[name] = value);
 		}
 
 		/// <summary>The last value set; ERR_INVALID_PARAM for a parameter never set.</summary>
@@ -292,27 +264,9 @@ namespace FMOD.Studio
 			return name != null && s.parameters.TryGetValue(name, out value) ? RESULT.OK : RESULT.ERR_INVALID_PARAM;
 		}
 
-		public RESULT set3DAttributes(ATTRIBUTES_3D attributes)
-		{
-			Inst s = S;
-			if (s == null)
-			{
-				return RESULT.ERR_INVALID_HANDLE;
-			}
-			s.attributes = attributes;
-			return RESULT.OK;
-		}
+		public RESULT set3DAttributes(ATTRIBUTES_3D attributes) => With(s => s.attributes = attributes);
 
-		public RESULT setUserData(IntPtr userdata)
-		{
-			Inst s = S;
-			if (s == null)
-			{
-				return RESULT.ERR_INVALID_HANDLE;
-			}
-			s.userData = userdata;
-			return RESULT.OK;
-		}
+		public RESULT setUserData(IntPtr userdata) => With(s => s.userData = userdata);
 
 		public RESULT getUserData(out IntPtr userdata)
 		{
@@ -321,17 +275,11 @@ namespace FMOD.Studio
 			return s == null ? RESULT.ERR_INVALID_HANDLE : RESULT.OK;
 		}
 
-		public RESULT setCallback(EVENT_CALLBACK callback, EVENT_CALLBACK_TYPE callbackmask)
+		public RESULT setCallback(EVENT_CALLBACK callback, EVENT_CALLBACK_TYPE callbackmask) => With(s =>
 		{
-			Inst s = S;
-			if (s == null)
-			{
-				return RESULT.ERR_INVALID_HANDLE;
-			}
 			s.callback = callback;
 			s.mask = callbackmask;
-			return RESULT.OK;
-		}
+		});
 	}
 
 	/// <summary>The state behind an EventInstance handle, moved on by System.update().</summary>

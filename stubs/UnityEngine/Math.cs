@@ -325,34 +325,14 @@ namespace UnityEngine
 
 		public AnimationCurve(params Keyframe[] keys)
 		{
-			this.keys = keys;
-		}
-
-		/// <summary>A copy of the keys, sorted by time.</summary>
-		public Keyframe[] keys
-		{
-			get { return (Keyframe[])k.Clone(); }
-			set { k = (Keyframe[])value.Clone(); Array.Sort(k, (a, b) => a.time.CompareTo(b.time)); }
+			k = (Keyframe[])keys.Clone();
+			Array.Sort(k, (x, y) => x.time.CompareTo(y.time));
 		}
 
 		public static AnimationCurve Linear(float timeStart, float valueStart, float timeEnd, float valueEnd)
 		{
 			float s = (valueEnd - valueStart) / (timeEnd - timeStart);
 			return new AnimationCurve(new Keyframe(timeStart, valueStart, s, s), new Keyframe(timeEnd, valueEnd, s, s));
-		}
-
-		/// <summary>Adds a key and returns its index, or -1 when a key already has that time.</summary>
-		public int AddKey(Keyframe key)
-		{
-			if (Array.Exists(k, e => e.time == key.time))
-			{
-				return -1;
-			}
-			Keyframe[] n = new Keyframe[k.Length + 1];
-			k.CopyTo(n, 0);
-			n[k.Length] = key;
-			keys = n;
-			return Array.FindIndex(k, e => e.time == key.time);
 		}
 
 		/// <summary>Hermite interpolation between neighbouring keys from their tangents; held flat outside the keys.</summary>

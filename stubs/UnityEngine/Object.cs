@@ -168,11 +168,6 @@ namespace UnityEngine
 			}
 		}
 
-		public bool CompareTag(string tag)
-		{
-			return this.tag == tag;
-		}
-
 		public T AddComponent<T>() where T : Component
 		{
 			return (T)AddComponent(typeof(T));
@@ -221,11 +216,6 @@ namespace UnityEngine
 		public T[] GetComponents<T>()
 		{
 			return components.Where(c => !c.destroyed).OfType<T>().ToArray();
-		}
-
-		public T GetComponentInChildren<T>()
-		{
-			return GetComponentsInChildren<T>().FirstOrDefault();
 		}
 
 		public T[] GetComponentsInChildren<T>(bool includeInactive = false)
@@ -352,11 +342,6 @@ namespace UnityEngine
 		public T[] GetComponents<T>()
 		{
 			return gameObject.GetComponents<T>();
-		}
-
-		public T GetComponentInChildren<T>()
-		{
-			return gameObject.GetComponentInChildren<T>();
 		}
 
 		public T[] GetComponentsInChildren<T>(bool includeInactive = false)

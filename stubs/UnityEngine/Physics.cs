@@ -44,9 +44,7 @@ namespace UnityEngine
 	public struct RaycastHit
 	{
 		public Collider collider { get; internal set; }
-		public Vector3 point { get; internal set; }
 		public float distance { get; internal set; }
-		public Transform transform => collider?.transform;
 	}
 
 	public static class Physics
@@ -59,7 +57,7 @@ namespace UnityEngine
 			{
 				if (c.enabled && (layerMask & (1 << c.gameObject.layer)) != 0 && c.Intersect(ray, out float d) && d <= maxDistance && (hitInfo.collider == null || d < hitInfo.distance))
 				{
-					hitInfo = new RaycastHit { collider = c, point = ray.GetPoint(d), distance = d };
+					hitInfo = new RaycastHit { collider = c, distance = d };
 				}
 			}
 			return hitInfo.collider != null;
