@@ -300,8 +300,7 @@ public class MicroficheTests : World
 		Assert.Equal(2f, handle.transform.position.x);
 		Assert.Equal("AT2", fsm.Fsm.ActiveStateName);
 		Release();
-		// The mouse-up sends the reached point's event (see the code's comment), not MouseUpEvent.
-		Assert.Contains("SlidingSelector: event AT2 sent to FSM: FSM.", logs);
+		Assert.Equal("UP", fsm.Fsm.ActiveStateName);
 
 		Press(handle);
 		Input.mousePosition = ScreenPoint(points[0].gameObject.transform.position);

@@ -151,10 +151,8 @@ public class SlidingSelector : PausableMonoBehaviour {
                 bDoDragChecks = false;
                 if (doMouseUpEvents && !string.IsNullOrEmpty(MouseUpEvent)) {
                     if (fsm != null) {
-                        // MouseUpEvent only has to be non-empty. The event sent is the eventName
-                        // of the position at newPos.
-                        fsm.SendEvent (CollisionPoints[newPos].eventName);
-                        Debug.Log ("SlidingSelector: event " + CollisionPoints[newPos].eventName + " sent to FSM: " + fsm.FsmName + ".");
+                        fsm.SendEvent (MouseUpEvent);
+                        Debug.Log ("SlidingSelector: event " + MouseUpEvent + " sent to FSM: " + fsm.FsmName + ".");
                     } else {
                         Debug.LogError ("SlidingSelector Error:You have specified an event, but there is no FSM specified to send events to.");
                     }
