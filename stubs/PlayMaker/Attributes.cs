@@ -8,13 +8,21 @@ namespace HutongGames.PlayMaker
 	public class ActionCategoryAttribute : Attribute
 	{
 		public readonly ActionCategory Category;
-		public ActionCategoryAttribute(ActionCategory category) => Category = category;
+
+		public ActionCategoryAttribute(ActionCategory category)
+		{
+			Category = category;
+		}
 	}
 
 	public class TooltipAttribute : Attribute
 	{
 		public readonly string Text;
-		public TooltipAttribute(string text) => Text = text;
+
+		public TooltipAttribute(string text)
+		{
+			Text = text;
+		}
 	}
 
 	public class RequiredFieldAttribute : Attribute

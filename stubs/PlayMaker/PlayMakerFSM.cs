@@ -7,22 +7,48 @@ using UnityEngine;
 public class PlayMakerFSM : MonoBehaviour
 {
 	public Fsm Fsm { get; }
-	public PlayMakerFSM() => Fsm = new Fsm(this);
-	public string FsmName { get => Fsm.Name; set => Fsm.Name = value; }
-	public FsmVariables FsmVariables => Fsm.Variables;
 
-	public void SendEvent(string eventName) => Fsm.Event(eventName);
+	public PlayMakerFSM()
+	{
+		Fsm = new Fsm(this);
+	}
 
-	public static PlayMakerFSM FindFsmOnGameObject(GameObject go, string fsmName) =>
-		Array.Find(go.GetComponents<PlayMakerFSM>(), f => f.FsmName == fsmName);
+	public string FsmName
+	{
+		get { return Fsm.Name; }
+		set { Fsm.Name = value; }
+	}
 
-	void Start() => Fsm.Start();
-	void Update() => Fsm.Update();
+	public FsmVariables FsmVariables
+	{
+		get { return Fsm.Variables; }
+	}
+
+	public void SendEvent(string eventName)
+	{
+		Fsm.Event(eventName);
+	}
+
+	public static PlayMakerFSM FindFsmOnGameObject(GameObject go, string fsmName)
+	{
+		return Array.Find(go.GetComponents<PlayMakerFSM>(), f => f.FsmName == fsmName);
+	}
+
+	void Start()
+	{
+		Fsm.Start();
+	}
+
+	void Update()
+	{
+		Fsm.Update();
+	}
 }
 
 public class PlayMakerGlobals
 {
 	public static PlayMakerGlobals Instance { get; } = new PlayMakerGlobals();
+
 	/// <summary>The global variables (FsmVariables.GlobalVariables); the host may replace them.</summary>
 	public FsmVariables Variables = new FsmVariables();
 }
