@@ -74,7 +74,6 @@ namespace UnityEngine
 					sceneLoads.Remove(load);
 					LoadNow(load.sceneName);
 					load.progress = 1f;
-					load.isDone = true;
 				}
 			}
 			Input.EndFrame();

@@ -6,7 +6,7 @@ using System.IO;
 
 namespace UnityEngine
 {
-	public enum KeyCode { None = 0, Return = 13, Escape = 27, Space = 32, P = 112 }
+	public enum KeyCode { None = 0, Return = 13, Escape = 27, P = 112 }
 
 	/// <summary>Input as the host sets it for the coming frame.</summary>
 	public static class Input
@@ -106,7 +106,7 @@ namespace UnityEngine
 		}
 	}
 
-	public enum LogType { Error, Assert, Warning, Log, Exception }
+	public enum LogType { Error, Warning, Log }
 
 	public static class Debug
 	{
@@ -174,7 +174,6 @@ namespace UnityEngine
 		}
 
 		public float progress { get; internal set; }
-		public bool isDone { get; internal set; }
 		public bool allowSceneActivation { get; set; } = true;
 	}
 
