@@ -34,6 +34,7 @@ public class LoadDataFromSteamCloud : PausableFSMStateAction
 		GameState.setCurrentSavedData(tempLoadedSave);
 		LevelProgress.Value = tempLoadedSave.getProgress();
 		Score.Value = tempLoadedSave.getScore();
+		SubtitlesEnabled.Value = tempLoadedSave.getToggleSubtitles();
 		Finish();
 	}
 }

@@ -14,6 +14,7 @@ public class PausableInputField : PausableMonoBehaviour
         if (GetComponent<InputField>() != null)
         {
             inputField = GetComponent<InputField>();
+            caretBlinkRate = inputField.caretBlinkRate;
         }
     }
 
@@ -33,8 +34,6 @@ public class PausableInputField : PausableMonoBehaviour
     {
         if(inputField != null)
         {
-            // If resume arrives without a prior pause, the stored rate is still 0 and the caret
-            // stops blinking.
             inputField.caretBlinkRate = caretBlinkRate;
             inputField.readOnly = false;
         }

@@ -145,6 +145,10 @@ public class PauseTests : World
 		Object.Destroy(pause.gameObject);
 		Frames(1);
 		Assert.False(Serialisation.LoadDataFromDisk(GameState.SaveGameFilePath).getToggleSubtitles());
+		// The next scene starts with subtitles off; turning them on shows the text's own colour.
+		BuildPauseMenu();
+		toggle.isOn = true;
+		Assert.Equal(new Color(1f, 0f, 0f, 1f), subtitles.color);
 	}
 
 	[Fact]
@@ -170,8 +174,10 @@ public class PauseTests : World
 	public void InputFieldStopsItsCaretWhilePaused()
 	{
 		InputField field = Make<InputField>("field");
+		field.caretBlinkRate = 0.85f;
 		field.gameObject.AddComponent<PausableInputField>();
-		Frames(1);
+		BuildPauseMenu();
+		Assert.Equal(0.85f, field.caretBlinkRate);
 		field.caretBlinkRate = 2f;
 		GameState.PauseGame();
 		Assert.True(field.readOnly);

@@ -154,10 +154,17 @@ public class SteamTests : World
 		Assert.Equal("Easy mode: will not upload stats to steam.", easyStatus.text);
 		Assert.Equal(0, easyBest.Value);
 
-		stats(2, 1234, status, best);
+		PlayMakerFSM hard = stats(2, 1234, status, best);
 		Frames(3);
 		Assert.Equal("Uploaded stats to Steam.", status.text);
 		Assert.Equal(1234, best.Value);
+
+		// PlayMaker keeps the action across entries: the next game's score is posted too.
+		hard.Fsm.States[1].Transitions = new[] { new FsmTransition { EventName = "AGAIN", ToState = "Post" } };
+		((PostStats)hard.Fsm.States[0].Actions[0]).highScore.Value = 2345;
+		hard.SendEvent("AGAIN");
+		Frames(3);
+		Assert.Equal(2345, best.Value);
 	}
 
 	[Fact]
@@ -219,12 +226,12 @@ public class SteamTests : World
 		Assert.Contains("User: Rival9Score: 890", logs);
 		Assert.Contains("User: PlayerScore: 800", logs); // KeepBest: the 500 did not replace 800
 		Assert.DoesNotContain("User: Rival10Score: 900", logs);
-		Assert.Equal(100, content.childCount);
+		Assert.Equal(10, content.childCount);
 		Transform third = content.GetChild(2);
 		Assert.Equal(-44f, third.localPosition.y);
-		Assert.Equal("username", third.Find("Name").GetComponent<Text>().text);
-		Assert.Equal("18333", third.Find("Score").GetComponent<Text>().text);
-		Assert.Equal(2200f, content.sizeDelta.y);
+		Assert.Equal("Rival7", third.Find("Name").GetComponent<Text>().text);
+		Assert.Equal("870", third.Find("Score").GetComponent<Text>().text);
+		Assert.Equal(220f, content.sizeDelta.y);
 	}
 
 	[Fact]
@@ -247,10 +254,12 @@ public class SteamTests : World
 	{
 		Steam();
 		FsmInt progress = new FsmInt("progress") { Value = 7 }, score = new FsmInt("score") { Value = 4200 };
+		FsmBool subtitles = new FsmBool { Value = true };
+		GameState.getCurrentSavedData().setToggleSubtitles(false);
 		PlayMakerFSM fsm = Fsm("save",
 			State("Save", "Idle", new SaveDataToSteamCloud { LevelProgress = progress, Score = score }),
 			Waiting("Idle", "LOAD", "Load"),
-			State("Load", "Done", new LoadDataFromSteamCloud { LevelProgress = progress, Score = score, SubtitlesEnabled = new FsmBool() }),
+			State("Load", "Done", new LoadDataFromSteamCloud { LevelProgress = progress, Score = score, SubtitlesEnabled = subtitles }),
 			State("Done", null));
 		fsm.Fsm.Variables = new FsmVariables { IntVariables = new[] { progress, score } };
 		Frames(1);
@@ -268,5 +277,6 @@ public class SteamTests : World
 		Assert.Equal(7, fsm.FsmVariables.FindFsmInt("progress").Value);
 		Assert.Equal(4200, fsm.FsmVariables.FindFsmInt("score").Value);
 		Assert.Equal(7, GameState.getCurrentSavedData().getProgress());
+		Assert.False(subtitles.Value);
 	}
 }

@@ -50,17 +50,16 @@ namespace WelneNo
 
                 if (this.subToggle != null)
                 {
+                    //if the subtitles text is there, then get it's original color so we can toggle back to it later. 
+                    // It is read before isOn is set, because setting isOn fires toggleSubtitles.
+                    if (subtitlesGameObject != null && subtitlesGameObject.GetComponent<Text>() != null)
+                        SubtitleOrigColor = subtitlesGameObject.GetComponent<Text>().color;
                     subToggle.isOn = GameState.getCurrentSavedData().getToggleSubtitles();
 
                     Debug.Log("subToggle: " + subToggle.isOn + "; GameState.getCurrentSavedData().getToggleSubtitles: " + GameState.getCurrentSavedData().getToggleSubtitles());
-                    //if the subtitles text is there, then get it's original color so we can toggle back to it later. 
                     if(subtitlesGameObject != null)
                         if (subtitlesGameObject.GetComponent<Text>() != null)
                         {
-                            // The original colour is captured before toggleSubtitles runs, so a
-                            // hidden subtitle can later get back its real colour.
-                            SubtitleOrigColor = subtitlesGameObject.GetComponent<Text>().color;
-
                             // Applies the loaded preference to the subtitle text immediately, and
                             // saves it back.
                             toggleSubtitles();

@@ -51,8 +51,6 @@ namespace HutongGames.PlayMaker.Actions
 		public override void OnEnter()
 		{
 
-			// Sample rows are generated on entry, and populateTable shows these rather than the
-			// downloaded entries.
 			populateTestLeaderBoardEntries ();
 
 			shouldConnectToLeaderboard = true;
@@ -119,9 +117,8 @@ namespace HutongGames.PlayMaker.Actions
 
 		private void populateTable() {
 			float totalHeight = 0f;
-			for( int i = 0; i < testArray.Length; ++i )
+			for( int i = 0; i < m_nLeaderboardEntries; ++i )
 			{
-				testLeaderboardEntry testEntry = testArray[i];
 						// Instatiate prefab
 						GameObject gameObject = GameObject.Instantiate(LeaderBoardRow.Value);
 
@@ -136,8 +133,8 @@ namespace HutongGames.PlayMaker.Actions
 							height = (gameObjectRectTransform.rect.height + vertMargin);
 						}
 
-						// Sums every row's height so the content can be sized to fit all rows: 100
-						// rows of 22 give 2200.
+						// Sums every row's height so the content can be sized to fit all rows: 10
+						// rows of 22 give 220.
 						totalHeight += height;
 
 						// Parent it to the content
@@ -154,7 +151,7 @@ namespace HutongGames.PlayMaker.Actions
 							Text textComponent = usernameObject.GetComponent<Text>();
 							if ( textComponent != null )
 							{
-								textComponent.text = testEntry.username;
+								textComponent.text = Steamworks.SteamFriends.GetFriendPersonaName(m_leaderboardEntries[i].m_steamIDUser);
 							}
 						}
 
@@ -165,7 +162,7 @@ namespace HutongGames.PlayMaker.Actions
 				Text textComponent2 = scoreObject.transform.GetComponent<Text>();
 							if ( textComponent2 != null )
 							{
-								textComponent2.text = testEntry.highscore.ToString();
+								textComponent2.text = m_leaderboardEntries[i].m_nScore.ToString();
 							}
 						}
 

@@ -35,6 +35,7 @@ namespace HutongGames.PlayMaker.Actions
 
 		public override void OnEnter () {
 			if (gameDifficulty.Value >= 2) {
+				_storeStats = true;
 				if (!SteamManager.Initialized)
 				{
 					return; 
