@@ -16,11 +16,11 @@ public class LoadDataFromSteamCloud : PausableFSMStateAction
 	public FsmBool SubtitlesEnabled;
 	public override void _OnEnter()
 	{
-		// Non-FULL builds skip loading and finish at once. Without Steam the action waits without
-		// finishing.
+		// Non-FULL builds and a game without Steam skip loading and finish at once.
 		if (GameState.GetBuildConfig () != GameState.eBuildConfig.FULL) { Finish (); return; }
 		if(!SteamManager.Initialized)
 		{
+			Finish();
 			return;
 		}
 		bool cloudReadFlag = false;

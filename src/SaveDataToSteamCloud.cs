@@ -17,6 +17,7 @@ public class SaveDataToSteamCloud : PausableFSMStateAction
 		if (GameState.GetBuildConfig () != GameState.eBuildConfig.FULL) { Finish (); return; }
 		if (!SteamManager.Initialized)
 		{
+			Finish();
 			return;
 		}
 

@@ -45,9 +45,12 @@ public class SetAchievementByName : FsmStateAction {
 		// Setup gameID and Steam Callback
 		_gameID = new CGameID(SteamUtils.GetAppID());	
 		// Both callbacks fire only during SteamAPI.RunCallbacks in SteamManager.Update. That is
-		// after this action has already finished.
-		_userStatsStored = Callback<UserStatsStored_t>.Create(OnUserStatsStored);
-		_userAchievementStored = Callback<UserAchievementStored_t>.Create(OnUserAchievementStored);
+		// after this action has already finished. They are made on the first entry only, so later
+		// entries don't add handlers.
+		if (_userStatsStored == null) {
+			_userStatsStored = Callback<UserStatsStored_t>.Create(OnUserStatsStored);
+			_userAchievementStored = Callback<UserAchievementStored_t>.Create(OnUserAchievementStored);
+		}
 
 		// Setup other class members
 		_requestedStats = false;

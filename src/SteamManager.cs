@@ -142,6 +142,8 @@ internal class SteamManager : MonoBehaviour {
 	// Thus it is not recommended to perform any Steamworks work in other OnDestroy functions as the order of execution can not be garenteed upon Shutdown. Prefer OnDisable().
 	void OnDestroy () {
 		if (GameState.GetBuildConfig () != GameState.eBuildConfig.FULL) { return; }
+		// Every manager subscribed in Awake, so each one unsubscribes, duplicates included.
+		GameState.OnSceneLoadAsync -= OnSceneQuit;
 		// Only the registered instance saves and shuts down. Destroyed duplicates leave the
 		// session alone.
 		if (s_instance != this) {
@@ -153,7 +155,6 @@ internal class SteamManager : MonoBehaviour {
 		if (!m_bInitialized) {
 			return;
 		}
-		GameState.OnSceneLoadAsync -= OnSceneQuit; // save before shutdown
 		// Saves before SteamAPI.Shutdown, so the session is still open for the cloud attempt.
 		saveGameData();
 		SteamAPI.Shutdown();

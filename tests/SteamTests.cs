@@ -92,9 +92,14 @@ public class SteamTests : World
 		GameState.BeginSceneLoadAsync();
 		Assert.Equal(2, Serialisation.LoadDataFromDisk(GameState.SaveGameFilePath).getProgress());
 
+		// The scene brings its own manager again: the duplicate goes, and a scene load saves once.
+		Steam();
+		Frames(1);
+		logs.Clear();
 		SteamStandIn.StorageFolder = cloud;
 		data.setProgress(4);
 		GameState.BeginSceneLoadAsync();
+		Assert.Equal(1, logs.Count(l => l == "Saving preferences (steam)..."));
 		bool read;
 		Assert.Equal(4, Serialisation.LoadDataFromSteamCloud(CloudFile, out read).getProgress());
 		Assert.Equal(2, Serialisation.LoadDataFromDisk(GameState.SaveGameFilePath).getProgress());
@@ -121,6 +126,24 @@ public class SteamTests : World
 		Assert.Equal("", SteamFriends.GetPersonaName());
 		Assert.False(File.Exists(GameState.SaveGameFilePath));
 		Assert.False(Directory.Exists(SteamStandIn.StorageFolder));
+
+		// A full build with Steam not running: the cloud actions finish without it.
+		GameState.buildConfig = GameState.eBuildConfig.FULL;
+		ulong me = SteamStandIn.AccountId;
+		SteamStandIn.AccountId = 0;
+		try
+		{
+			fsm = Fsm("cloud",
+				State("Cloud", "Done", new SaveDataToSteamCloud { LevelProgress = new FsmInt(), Score = new FsmInt() },
+					new LoadDataFromSteamCloud { LevelProgress = new FsmInt(), Score = new FsmInt(), SubtitlesEnabled = new FsmBool() }),
+				State("Done", null));
+			Frames(2);
+			Assert.Equal("Done", fsm.Fsm.ActiveStateName);
+		}
+		finally
+		{
+			SteamStandIn.AccountId = me;
+		}
 	}
 
 	[Fact]
@@ -165,6 +188,12 @@ public class SteamTests : World
 		hard.SendEvent("AGAIN");
 		Frames(3);
 		Assert.Equal(2345, best.Value);
+
+		// With no status text on hard the score is posted all the same.
+		stats(2, 3456, null, best);
+		Frames(3);
+		Assert.Equal(3456, best.Value);
+		Assert.Empty(errors);
 	}
 
 	[Fact]

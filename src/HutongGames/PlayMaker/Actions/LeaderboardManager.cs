@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
 using HutongGames.PlayMaker;
@@ -33,6 +34,9 @@ namespace HutongGames.PlayMaker.Actions
 		private Steamworks.LeaderboardEntry_t[] m_leaderboardEntries = new Steamworks.LeaderboardEntry_t[10];
 
 		private testLeaderboardEntry[] testArray = new testLeaderboardEntry[100];
+
+		// The rows the last download put under the content, removed before the next one is shown.
+		private List<GameObject> rows = new List<GameObject>();
 
 		[Tooltip("Number of leaderboard entries to download")]
 		public int m_nLeaderboardEntries;
@@ -117,10 +121,15 @@ namespace HutongGames.PlayMaker.Actions
 
 		private void populateTable() {
 			float totalHeight = 0f;
+			foreach (GameObject row in rows) {
+				GameObject.Destroy (row);
+			}
+			rows.Clear ();
 			for( int i = 0; i < m_nLeaderboardEntries; ++i )
 			{
 						// Instatiate prefab
 						GameObject gameObject = GameObject.Instantiate(LeaderBoardRow.Value);
+						rows.Add (gameObject);
 
 
 						// Used only when the prefab has no RectTransform.

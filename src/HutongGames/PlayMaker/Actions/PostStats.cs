@@ -45,8 +45,12 @@ namespace HutongGames.PlayMaker.Actions
 				_gameID = new CGameID(SteamUtils.GetAppID());	
 				// Store results arrive through SteamAPI.RunCallbacks, which SteamManager.Update
 				// calls.
-				_userStatsStored = Callback<UserStatsStored_t>.Create(OnUserStatsStored);
-				txt = statusText.Value.GetComponent<Text> ();
+				if (_userStatsStored == null) {
+					_userStatsStored = Callback<UserStatsStored_t>.Create(OnUserStatsStored);
+				}
+				if (statusText.Value != null) {
+					txt = statusText.Value.GetComponent<Text> ();
+				}
 			} else {
 				if (statusText.Value != null) {
 					txt = statusText.Value.GetComponent<Text> ();
