@@ -116,9 +116,8 @@ public class PlayDialogue2 : PausableFSMStateAction
 			v.PMVar = stateMachine.FsmVariables.FindVariable(v.PlaymakerVarName);
 		}
 
-		// Forget any handle from an earlier entry so Play creates a fresh instance; the old one is
-		// not released here.
-		instance = null;
+		// Stop and release the instance of an earlier entry so Play creates a fresh one.
+		Stop();
 
 		go = Fsm.GetOwnerDefaultTarget(gameObject);
 
@@ -167,8 +166,7 @@ public class PlayDialogue2 : PausableFSMStateAction
         // can kill this sound when the current scene has unloaded.
         if (!bSubscribedToSceneChangeEvent)
         {
-            // Subscribes once per action object; the handler removes itself on the first scene
-            // load.
+            // Subscribes once until a scene load, whose handler removes it.
             onSceneLoadAsyncCallback = new GameStateChangedEvent(onSceneLoadAsyncHandler);
             GameState.OnSceneLoadAsync += onSceneLoadAsyncCallback;
             bSubscribedToSceneChangeEvent = true;
@@ -234,9 +232,9 @@ public class PlayDialogue2 : PausableFSMStateAction
         if (instance != null)	// Check if we have an instance of the sound.
             Stop();
 
-        // bSubscribedToSceneChangeEvent stays true after this, so later entries of this action do
-        // not subscribe again.
+        // Cleared, so the next entry of this action subscribes again.
         WelneNo.GameState.OnSceneLoadAsync -= onSceneLoadAsyncCallback;
+        bSubscribedToSceneChangeEvent = false;
     }
 
 	void OnApplicationQuit()
@@ -253,6 +251,7 @@ public class PlayDialogue2 : PausableFSMStateAction
 			if (instance != null && instance.isValid())
 			{
 				RuntimeManager.DetachInstanceFromGameObject(instance);
+				Stop();
 			}
 
 			if (Preload)
@@ -461,6 +460,11 @@ public class PlayDialogue2 : PausableFSMStateAction
 
 				// Finish the action, which calls OnExit.
 				PlayDialogue2 dialog2 = (PlayDialogue2)info.mono;
+
+				// The instance of an earlier entry, stopped when the action was entered again, leaves
+				// the current entry running.
+				if (info != dialog2.transporter)
+					break;
 
 				// If we are using a delay, wait until the sound has finished playing to end this action.
 				if(!dialog2.EnableDelay)

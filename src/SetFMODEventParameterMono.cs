@@ -38,8 +38,8 @@ public class SetFMODEventParameterMono : MonoBehaviour
 	// Update is called once per frame
 	void Update ()
 	{
-		//get instance if null
-		if (instance == null)
+		//get instance if null, once Start has found an emitter
+		if (instance == null && emitter != null)
 		{
 			// The instance may not exist at Start if the emitter has not played yet, so it is
 			// looked up again until one appears.

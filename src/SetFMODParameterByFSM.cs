@@ -67,7 +67,7 @@ public class SetFMODParameterByFSM : WelneNo.PausableMonoBehaviour
 	{
 
 		//don't update the FMOD parameters if emitter doesn't exist
-		if(FMODEmitterGO.GetComponent<FMODUnity.StudioEventEmitter>().instance == null) { return; }
+		if(FMODEmitterGO == null || FMODEmitterGO.GetComponent<FMODUnity.StudioEventEmitter>() == null || FMODEmitterGO.GetComponent<FMODUnity.StudioEventEmitter>().instance == null) { return; }
 
 	
 		//update fmodparams based on our list

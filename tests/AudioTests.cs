@@ -167,7 +167,8 @@ public class AudioTests : World
 			Actions = new FsmStateAction[]
 			{
 				new SetFMODEventParameter { EventGO = emitter.gameObject, Parameters = new[] { Ref("rpm", rpm) } },
-				new SetFMODEventParameter { EventGO = emitter.gameObject, EveryFrame = false, Parameters = new[] { Ref("gear", gear) } }
+				new SetFMODEventParameter { EventGO = emitter.gameObject, EveryFrame = false, Parameters = new[] { Ref("gear", gear) } },
+				new SetFMODEventParameter { EventGO = new GameObject("no emitter"), Parameters = new[] { Ref("rpm", rpm) } }
 			}
 		});
 		fsm.Fsm.Variables = new FsmVariables { FloatVariables = new[] { rpm }, BoolVariables = new[] { gear } };
@@ -180,6 +181,7 @@ public class AudioTests : World
 		Frames(1);
 		Assert.Equal(5f, Param(emitter.instance, "rpm"));
 		Assert.Equal(1f, Param(emitter.instance, "gear"));
+		Assert.Empty(errors);
 	}
 
 	[Fact]
@@ -205,6 +207,7 @@ public class AudioTests : World
 		fsm.SendEvent("AGAIN");
 		Frames(1);
 		Assert.False(talk.IsPlaying());
+		Assert.False(sound.isValid()); // the first entry's instance is released, not left behind
 	}
 
 	[Fact]
@@ -218,7 +221,7 @@ public class AudioTests : World
 			ProgSoundEvent = Str("event:/dialogue"), audioClip = Str("line2"),
 			Variables = new[] { new Variable { PlaymakerVarName = "loud", FMODParamName = "loud" }, new Variable { PlaymakerVarName = "steps", FMODParamName = "pace", useDiff = true } }
 		};
-		PlayMakerFSM fsm = Fsm(State("Talk", talk, "FINISHED>Done"), State("Done", null));
+		PlayMakerFSM fsm = Fsm(State("Talk", talk, "FINISHED>Done", "SKIP>Done"), State("Done", null, "AGAIN>Talk"));
 		fsm.Fsm.Variables = new FsmVariables { BoolVariables = new[] { loud }, IntVariables = new[] { steps } };
 		talk.stateMachine = fsm;
 		Frames(2);
@@ -233,6 +236,19 @@ public class AudioTests : World
 		Assert.Equal("Talk", fsm.Fsm.ActiveStateName);
 		Frames(6);
 		Assert.Equal("Done", fsm.Fsm.ActiveStateName);
+
+		// Entered again, even before its line has ended: each entry releases the instance before it,
+		// and the stopped line doesn't end the entry that follows.
+		fsm.SendEvent("AGAIN");
+		Frames(1);
+		EventInstance second = InstanceOf(talk);
+		fsm.SendEvent("SKIP");
+		fsm.SendEvent("AGAIN");
+		Frames(2);
+		Assert.False(sound.isValid());
+		Assert.False(second.isValid());
+		Assert.True(talk.IsPlaying());
+		Assert.Equal("Talk", fsm.Fsm.ActiveStateName);
 	}
 
 	[Fact]
@@ -312,6 +328,9 @@ public class AudioTests : World
 		byFsm.stateMachine = fsm;
 		byFsm.FMODEmitterGO = emitter.gameObject;
 		byFsm.Variables = new[] { new Variable { PlaymakerVarName = "speed", FMODParamName = "speed" }, new Variable { PlaymakerVarName = "steps", FMODParamName = "pace", useDiff = true } };
+		// Components whose emitter object is left unset send nothing and throw nothing.
+		Make<SetFMODEventParameterMono>("unset").Parameters = fixedParams.Parameters;
+		Make<SetFMODParameterByFSM>("unset").Variables = new Variable[0];
 		Frames(1);
 		emitter.Play();
 		Frames(1);
@@ -329,5 +348,6 @@ public class AudioTests : World
 		speed.Value = 9f;
 		Frames(1);
 		Assert.Equal(6f, Param(emitter.instance, "speed"));
+		Assert.Empty(errors);
 	}
 }

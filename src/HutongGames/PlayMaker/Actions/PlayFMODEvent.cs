@@ -72,12 +72,13 @@ namespace HutongGames.PlayMaker.Actions
                 bSubscribedToSceneChangeEvent = true;
             }
 
+            // Without an emitter there is nothing to play, so the action finishes at once.
             if (EventGO == null)
-                return;
+            { Finish(); return; }
 
             emitter = EventGO.GetComponent<FMODUnity.StudioEventEmitter>();
             if (emitter == null)
-                return;
+            { Finish(); return; }
 
             // Playing is left to GameUpdateLoop, which waits for the emitter's event description.
             return;
@@ -93,13 +94,14 @@ namespace HutongGames.PlayMaker.Actions
             if (!bDone)
             {
                 Debug.LogWarning("...got it!");
-                eventCallbacks = handleEventCallbacks;	// Setup callback for this event.
                 info = new InfoTransporter();			// Allow access to this instance.
                 info.mono = this;
 
                 // Subscribe FSM to listen for events triggered 
                 if (!bSubscribedToFMODCallbacks)
                 {
+                    // The field keeps the registered delegate alive for as long as FMOD may call it.
+                    eventCallbacks = handleEventCallbacks;	// Setup callback for this event.
                     // Set on the description before Play creates the instance, so the new instance
                     // carries the callback; the flag keeps it to one registration per action.
                     emitter.eventDescription.setCallback(eventCallbacks, FMOD.Studio.EVENT_CALLBACK_TYPE.SOUND_STOPPED);
@@ -139,7 +141,7 @@ namespace HutongGames.PlayMaker.Actions
 
         public override void _OnExit()
         {
-            if (stopSoundOnExit)
+            if (stopSoundOnExit && emitter != null)
                 emitter.instance.stop(FMOD.Studio.STOP_MODE.IMMEDIATE);
 
             // Cleared so the next entry plays the emitter again.

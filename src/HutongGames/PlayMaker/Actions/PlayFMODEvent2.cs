@@ -60,10 +60,10 @@ namespace HutongGames.PlayMaker.Actions
 				bSubscribedToSceneChangeEvent = true;
 			}
 
-			//sanity checks
-			if(EventGO == null) { return; }
+			//sanity checks: without an emitter there is nothing to play, so the action finishes
+			if(EventGO == null) { Finish(); return; }
 			emitter = EventGO.GetComponent<FMODUnity.StudioEventEmitter>();
-			if(emitter == null) { return; }
+			if(emitter == null) { Finish(); return; }
 
 			//see GameUpdateLoop() to see the bulk of this action
 		}
@@ -82,9 +82,6 @@ namespace HutongGames.PlayMaker.Actions
 				// clears the flag so a later entry plays again.
 				if (!bDone)
 				{
-					//callback setup
-					eventCallbacks = handleEventCallbacks;
-					
 					//setup info transporter - this is so we can access our current Action script in the static callback
 					info = new WelneNo.InfoTransporter();
 					info.mono = this;
@@ -92,6 +89,8 @@ namespace HutongGames.PlayMaker.Actions
 					//subscribe to FMOD event callbacks
 					if(!bSubscribedToFMODCallbacks)
 					{
+						//callback setup, kept in the field for as long as FMOD may call it
+						eventCallbacks = handleEventCallbacks;
 						// The SOUND_STOPPED callback is registered once on the event description,
 						// so it covers every instance made from it, not only this play.
 						emitter.eventDescription.setCallback(eventCallbacks, FMOD.Studio.EVENT_CALLBACK_TYPE.SOUND_STOPPED);
@@ -164,10 +163,9 @@ namespace HutongGames.PlayMaker.Actions
 		}
 		
 		public override void _OnExit() {
-			if (stopSoundOnExit)
+			if (stopSoundOnExit && emitter != null)
 			{
-				// Stops at once with no fade-out, and expects an emitter to have been found in
-				// _OnEnter.
+				// Stops at once with no fade-out.
 				emitter.instance.stop(FMOD.Studio.STOP_MODE.IMMEDIATE); 
 			}
 

@@ -24,11 +24,11 @@ namespace HutongGames.PlayMaker.Actions
 		public override void _OnEnter()
         {
 			//cancel if event gameObject not specified
-			if (EventGO == null) { return; }
+			if (EventGO == null) { Finish(); return; }
 			
 			//cancel if emitter is not set on our game object
 			emitter = EventGO.GetComponent<FMODUnity.StudioEventEmitter>();
-			if (emitter == null) { return; }
+			if (emitter == null) { Finish(); return; }
 			
 			//we should always have an instance at the beginning of our update
 			//because it should have been created on trigger of eventEmitter
@@ -55,7 +55,7 @@ namespace HutongGames.PlayMaker.Actions
         }
 
 		/// <summary>
-		/// Assumes _OnEnter found an emitter; if it returned early, emitter is null here.
+		/// Runs only once _OnEnter has found an emitter; without one the action has finished.
 		/// </summary>
 		public override void GameUpdateLoop()
 		{
