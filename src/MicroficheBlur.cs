@@ -50,9 +50,9 @@ public class MicroficheBlur : MonoBehaviour {
 
     // Performs one blur iteration.
     public void FourTapCone (RenderTexture source, RenderTexture dest, int iteration) {
-        // The tap offset grows with each pass. With spread 0.6, pass 0 samples at 0 and pass 2 at
-        // 1.2.
-        float off = iteration * blurSpread;
+        // The tap offset grows with each pass from half a texel, so pass 0 blurs too. With spread
+        // 0.6, pass 0 samples at 0.5 and pass 2 at 1.7.
+        float off = 0.5f + iteration * blurSpread;
         Graphics.BlitMultiTap (source, dest, material, new Vector2(-off, -off), new Vector2(-off, off), new Vector2( off, off), new Vector2( off, -off));
     } 
 

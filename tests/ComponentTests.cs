@@ -229,6 +229,7 @@ public class ComponentTests : World
 		Image background = Make<Image>("background");
 		background.color = new Color(0.2f, 0.3f, 0.9f, 1f);
 		menu.background = background.gameObject;
+		Make<PauseMenu>("PauseMenu without a background");
 		Frames(1);
 
 		GameState.PauseGame();
@@ -247,6 +248,7 @@ public class ComponentTests : World
 		GameState.PauseGame();
 		Assert.Equal(Mathf.Sin(0.1f), background.color.b, 4);
 		GameState.ResumeGame();
+		Assert.Empty(errors);
 	}
 
 	[Fact]

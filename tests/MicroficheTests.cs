@@ -227,6 +227,11 @@ public class MicroficheTests : World
 		Frames(60);
 		Assert.InRange(trace.localPosition.x, 0.19f, 0.21f);
 		Assert.Equal(trace.localPosition.x * 100f, cam.localPosition.x, 1);
+		// Dragged aslant past the usable radius, the point stays on its edge.
+		Input.mousePosition = ScreenPoint(new Vector3(4.8f, -1.2f, 10f));
+		Frames(1);
+		Assert.Equal(0.4f, ((Vector2)trace.localPosition).magnitude, 3);
+		Assert.Equal(trace.localPosition.x, trace.localPosition.y, 2);
 		Release();
 		Frames(60);
 		Assert.Equal(0f, cam.localPosition.x, 1);

@@ -106,7 +106,7 @@ namespace WelneNo
 					}
 					
 					// Clip to circle
-					intersect_local = intersect_local*maxColliderCoord*Mathf.Sin(intersect_local.y/intersect_local.magnitude)/intersect_local.y;
+					intersect_local = intersect_local*maxColliderCoord/intersect_local.magnitude;
 				}
 				else if(intersect_local.magnitude < 0.95f*maxColliderCoord)
 				{

@@ -26,7 +26,9 @@ namespace WelneNo
 		/// colour.
 		/// </summary>
 		public override void OnPauseGame () {
-			bgColor.color = origColor;
+			if (bgColor != null) {
+				bgColor.color = origColor;
+			}
 			gradientColor = StartCoroutine (animateColor ());
 		}
 
