@@ -104,7 +104,8 @@ namespace HutongGames.PlayMaker.Actions
                     eventCallbacks = handleEventCallbacks;	// Setup callback for this event.
                     // Set on the description before Play creates the instance, so the new instance
                     // carries the callback; the flag keeps it to one registration per action.
-                    emitter.eventDescription.setCallback(eventCallbacks, FMOD.Studio.EVENT_CALLBACK_TYPE.SOUND_STOPPED);
+                    // DESTROYED frees the instance's handle.
+                    emitter.eventDescription.setCallback(eventCallbacks, FMOD.Studio.EVENT_CALLBACK_TYPE.SOUND_STOPPED | FMOD.Studio.EVENT_CALLBACK_TYPE.DESTROYED);
                     bSubscribedToFMODCallbacks = true;
                 }
 
@@ -112,6 +113,12 @@ namespace HutongGames.PlayMaker.Actions
 
                 if (emitter.instance != null)
                 {
+                    // An instance played again still carries the earlier entry's handle, and its
+                    // DESTROYED frees only the last one.
+                    IntPtr old;
+                    if (infoHandle.IsAllocated && emitter.instance.getUserData(out old) == FMOD.RESULT.OK && old == GCHandle.ToIntPtr(infoHandle))
+                        infoHandle.Free();
+
                     // Pin the info to pass instance info to callback.
                     infoHandle = GCHandle.Alloc(info);
                     IntPtr p = GCHandle.ToIntPtr(infoHandle);

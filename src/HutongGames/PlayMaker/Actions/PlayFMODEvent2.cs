@@ -91,9 +91,9 @@ namespace HutongGames.PlayMaker.Actions
 					{
 						//callback setup, kept in the field for as long as FMOD may call it
 						eventCallbacks = handleEventCallbacks;
-						// The SOUND_STOPPED callback is registered once on the event description,
-						// so it covers every instance made from it, not only this play.
-						emitter.eventDescription.setCallback(eventCallbacks, FMOD.Studio.EVENT_CALLBACK_TYPE.SOUND_STOPPED);
+						// The SOUND_STOPPED and DESTROYED callbacks are registered once on the event
+						// description, so they cover every instance made from it, not only this play.
+						emitter.eventDescription.setCallback(eventCallbacks, FMOD.Studio.EVENT_CALLBACK_TYPE.SOUND_STOPPED | FMOD.Studio.EVENT_CALLBACK_TYPE.DESTROYED);
 						bSubscribedToFMODCallbacks = true;
 					}
 
@@ -105,7 +105,12 @@ namespace HutongGames.PlayMaker.Actions
 					{
 						// The handle pins the transporter so the static callback can get this
 						// action back from the raw pointer; a new handle is allocated on each
-						// entry.
+						// entry and freed on DESTROYED, or here when the instance is played again.
+						IntPtr old;
+						if(infoHandle.IsAllocated && emitter.instance.getUserData(out old) == FMOD.RESULT.OK && old == GCHandle.ToIntPtr(infoHandle))
+						{
+							infoHandle.Free();
+						}
 						infoHandle = GCHandle.Alloc(info);
 						IntPtr ptr = GCHandle.ToIntPtr(infoHandle);
 						emitter.instance.setUserData(ptr);
@@ -137,6 +142,7 @@ namespace HutongGames.PlayMaker.Actions
 								//update fmod parameter
 								if (emitter.instance.setParameterValue(param.Name.Value, value) != FMOD.RESULT.OK)
 								{
+									Debug.LogWarning("Parameter " + param.Name.Value + " is invalid. Please check name.");
 									continue;
 								}
 								else
@@ -198,6 +204,12 @@ namespace HutongGames.PlayMaker.Actions
 			if (eventCallbackType == FMOD.Studio.EVENT_CALLBACK_TYPE.SOUND_STOPPED)
 			{
 				playFmodEvent.Finish();
+			}
+
+			//the event is gone: unpin the transporter
+			if (eventCallbackType == FMOD.Studio.EVENT_CALLBACK_TYPE.DESTROYED)
+			{
+				infoHandle.Free();
 			}
 
 			return result;

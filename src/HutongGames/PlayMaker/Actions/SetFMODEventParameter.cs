@@ -105,6 +105,7 @@ namespace HutongGames.PlayMaker.Actions
 
 					if (instance.setParameterValue(param.Name.Value, value) != FMOD.RESULT.OK)
 					{
+						Debug.LogWarning("Parameter " + param.Name.Value + " is invalid. Please check name.");
 						continue;
 					}
 					else
