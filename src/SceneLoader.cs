@@ -21,8 +21,6 @@ public class SceneLoader : MonoBehaviour
 
 	bool bFinished;
 
-	// [SECTION] initialization
-
 	public void Start () {
 		if (string.IsNullOrEmpty(sceneToLoad)) {
 			sceneToLoad = SceneInfo.GetSceneToLoad ();
