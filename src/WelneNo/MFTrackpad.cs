@@ -152,7 +152,7 @@ namespace WelneNo
 				// Recomputes output from the camera's offset from its mount, so the trace cube
 				// follows the camera home rather than easing on its own.
 				float max = trackpad_centreOnCam.magnitude/(filmHeight*range);
-				newOutput = (Vector2)(trackpad_centreOnCam.normalized*max);
+				newOutput = trackpad_centreOnCam.normalized*max;
 				
 				// Used for tracking sound parameters.
 				output_diff = Mathf.Abs ((newOutput.magnitude - output.magnitude)/(10f*Time.deltaTime));
