@@ -408,9 +408,9 @@ public class PlayDialogue2 : PausableFSMStateAction
 	/// </summary>
 	static FMOD.RESULT localisationCallback(FMOD.Studio.EVENT_CALLBACK_TYPE type, IntPtr instancePtr, IntPtr parameterPtr)
 	{
-		FMOD.Studio.EventInstance interfac = new FMOD.Studio.EventInstance(instancePtr);
+		FMOD.Studio.EventInstance instance = new FMOD.Studio.EventInstance(instancePtr);
 		IntPtr ptr;
-		interfac.getUserData(out ptr);
+		instance.getUserData(out ptr);
 		GCHandle transporter_handle = GCHandle.FromIntPtr(ptr);
 		WelneNo.InfoTransporter info = transporter_handle.Target as WelneNo.InfoTransporter;
 

@@ -159,9 +159,9 @@ namespace HutongGames.PlayMaker.Actions
 		{
             FMOD.RESULT result = FMOD.RESULT.OK;
 
-            FMOD.Studio.EventInstance interfac = new FMOD.Studio.EventInstance(eventInstance);
+            FMOD.Studio.EventInstance instance = new FMOD.Studio.EventInstance(eventInstance);
 			IntPtr ptr;
-			interfac.getUserData(out ptr);
+			instance.getUserData(out ptr);
 			GCHandle infoHandle = GCHandle.FromIntPtr(ptr);
 			WelneNo.InfoTransporter info = infoHandle.Target as WelneNo.InfoTransporter;
 
