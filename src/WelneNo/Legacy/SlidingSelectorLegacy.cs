@@ -135,9 +135,9 @@ namespace WelneNo.Legacy
 			{
 				ray = Camera.main.ScreenPointToRay (Input.mousePosition);
 				
-				// The raycast only hits colliders on the layers in the bitmask 768, so the handle
-				// and the points must sit on those layers to be clickable.
-				if(Physics.Raycast(ray, out hit, float.PositiveInfinity, 768))
+				// The raycast only hits colliders on layers 8 and 9, so the handle and the points
+				// must sit on those layers to be clickable.
+				if(Physics.Raycast(ray, out hit, float.PositiveInfinity, 1 << 8 | 1 << 9))
 				{
 					// Any click on those layers arms the mouse-up event, even one that hits
 					// neither this handle nor its points.
