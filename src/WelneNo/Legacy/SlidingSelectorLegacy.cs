@@ -373,23 +373,23 @@ namespace WelneNo.Legacy
 		public void moveToNewPosition()
 		{
 			// animSpeed is a distance per second, scaled by frame time for MoveTowards.
-			float NewX = (animSpeed * Time.deltaTime);
+			float tempSpeed = (animSpeed * Time.deltaTime);
 			if(MovementAxis == eMovementAxis.x)
 			SelectorHandle.transform.localPosition = Vector3.MoveTowards(
 				SelectorHandle.transform.localPosition, new Vector3 
-				(CollisionPoints[currentPos].gameObject.transform.localPosition.x, SelectorHandle.transform.localPosition.y, SelectorHandle.transform.localPosition.z),NewX
+				(CollisionPoints[currentPos].gameObject.transform.localPosition.x, SelectorHandle.transform.localPosition.y, SelectorHandle.transform.localPosition.z),tempSpeed
 				);
 
 			if(MovementAxis == eMovementAxis.y)
 				SelectorHandle.transform.localPosition = Vector3.MoveTowards(
 					SelectorHandle.transform.localPosition, new Vector3 
-					(SelectorHandle.transform.localPosition.x, CollisionPoints[currentPos].gameObject.transform.localPosition.y, SelectorHandle.transform.localPosition.z),NewX
+					(SelectorHandle.transform.localPosition.x, CollisionPoints[currentPos].gameObject.transform.localPosition.y, SelectorHandle.transform.localPosition.z),tempSpeed
 					);
 
 			if(MovementAxis == eMovementAxis.z)
 				SelectorHandle.transform.localPosition = Vector3.MoveTowards(
 					SelectorHandle.transform.localPosition, new Vector3 
-					(SelectorHandle.transform.localPosition.x, SelectorHandle.transform.localPosition.y, CollisionPoints[currentPos].gameObject.transform.localPosition.z),NewX
+					(SelectorHandle.transform.localPosition.x, SelectorHandle.transform.localPosition.y, CollisionPoints[currentPos].gameObject.transform.localPosition.z),tempSpeed
 					);
 		}
 
