@@ -235,7 +235,7 @@ namespace HutongGames.PlayMaker.Actions
 			{
 				// Caps at 10 because m_leaderboardEntries has only 10 slots, and a larger count
 				// would index past the array.
-				m_nLeaderboardEntries = Mathf.Min( pResult.m_cEntryCount, 10 );
+				m_nLeaderboardEntries = Mathf.Min( pResult.m_cEntryCount, m_leaderboardEntries.Length );
 				for ( int i = 0; i < m_nLeaderboardEntries; i++ )
 				{
 					// null and 0 request no extra detail values per entry.
