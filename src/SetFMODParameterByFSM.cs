@@ -30,9 +30,7 @@ public class SetFMODParameterByFSM : WelneNo.PausableMonoBehaviour
 		 
 		//sanity checks - if state machine is specifed, but contains multiple state machines 
 		//we need to specify a FSM name to desambiguate the correct state machine to work with.
-		PlayMakerFSM[] FSMs 
-		    = new PlayMakerFSM[stateMachine.gameObject.GetComponents<PlayMakerFSM>().Length];
-		if (FSMs.Length > 1)
+		if (stateMachine.gameObject.GetComponents<PlayMakerFSM>().Length > 1)
 		{
 			// With several FSMs, the one named FSMName takes the place of stateMachine; if none
 			// matches, the assigned one stays.
